@@ -1,0 +1,11 @@
+namespace Maps.AvizoBridge.Plugin.Settings
+{
+    /// <summary>
+    /// Image format and encoding used when writing the exchange file.
+    /// </summary>
+    public interface IAvizoBridgeImageSettingscs
+    {
+        AvizoImageEncoding Encoding { get; set; }
+        AvizoImageFormat Format { get; set; }
+    }
+}
