@@ -64,7 +64,7 @@ namespace Maps.AvizoBridge.Plugin.Manager.Services
             // Only image pyramid layers can be exported to Avizo/Amira.
             if (!(layer is IImageLayer layerPyramid))
             {
-                throw new Exception("Could not send image to Avizo/Amira: layer " + layer.DisplayName + " is not a pyramid layer.");
+                return Task.FromException(new Exception("Could not send image to Avizo/Amira: layer " + layer.DisplayName + " is not a pyramid layer."));
             }
             Log.Info("Image layer " + layerPyramid.DisplayName + " selected to be sent to Avizo/Amira.");
             // The analysis runs off the calling thread; it returns a non-empty message when it
