@@ -1,7 +1,8 @@
 # Stand-in for the remote 3D analysis program's Tcl command port, to try and test the plug-in on
 # one machine. It listens on port 7175 and evaluates the Tcl that arrives in a real interpreter;
 # the remote program's commands that the plug-in sends are written below as procs. Standard input
-# is its console: what its user types there is evaluated too, as in the remote program's console.
+# is its console: what its user types there is evaluated too, as in the remote program's console;
+# the stand-in ends with its console.
 # Start: tclsh stubs/avizo-standin.tcl
 
 # Loaded data objects, by name: their voxel size, "XxYxZ".
@@ -101,6 +102,9 @@ proc receive {channel} {
         }
     }
     if {[eof $channel]} {
+        if {$channel eq "stdin"} {
+            exit
+        }
         close $channel
         unset ::pending($channel)
     }
