@@ -311,10 +311,11 @@ namespace Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.Progress
 
 namespace Maps.Plugins.Interfaces.Controls
 {
+    /// <summary>
+    /// Raises StatusIconChanged when the host is to ask for a layer's status icon again.
+    /// </summary>
     public interface ILayerIconProvider
     {
-        Control GetStatusIconControl(ILayer layer);
-
         event EventHandler<LayerEventArgs> StatusIconChanged;
     }
 
