@@ -3,7 +3,6 @@ using Maps.Plugins.DataTypes;
 using Maps.Plugins.Interfaces;
 using Maps.StandIns;
 using System;
-using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
@@ -73,7 +72,7 @@ namespace Maps.AvizoBridge.Example
             panel.Children.Add(menuBar);
 
             // The layer list, with the image layer's context menu and the post-processing actions
-            var layers = new ListBox { DisplayMemberPath = nameof(ILayer.DisplayName), ItemsSource = Flatten(layersManager.Root) };
+            var layers = new ListBox { DisplayMemberPath = nameof(ILayer.DisplayName), ItemsSource = LayersManagerService.AllLayers(layersManager.Root).Skip(1).ToList() };
             var contextAddon = (Menu)menus.Addons["imagePyramidLayerContextMenu"](null);
             var contextMenu = new ContextMenu { DataContext = contextAddon.DataContext };
             foreach (object item in contextAddon.Items.Cast<object>().ToList())
@@ -85,7 +84,7 @@ namespace Maps.AvizoBridge.Example
             layers.SelectionChanged += (sender, e) => selection.CurrentLayer = layers.SelectedItem as ILayer;
             selection.CurrentLayerChanged += (sender, e) =>
             {
-                layers.ItemsSource = Flatten(layersManager.Root);
+                layers.ItemsSource = LayersManagerService.AllLayers(layersManager.Root).Skip(1).ToList();
                 layers.SelectedItem = selection.CurrentLayer;
             };
             var left = new DockPanel { Width = 260 };
@@ -112,11 +111,6 @@ namespace Maps.AvizoBridge.Example
             }
             panel.Children.Add(tabs);
             return new Window { Title = title, Width = 900, Height = 500, Content = panel };
-        }
-
-        private static List<ILayer> Flatten(LayerGroup group)
-        {
-            return group.Children.SelectMany(child => new[] { child }.Concat(child is LayerGroup inner ? Flatten(inner) : new List<ILayer>())).ToList();
         }
     }
 }

@@ -154,17 +154,18 @@ namespace Maps.Avizo.Common.Helpers
             string[] lines = File.ReadAllLines(path).Where(line => !string.IsNullOrWhiteSpace(line)).ToArray();
             List<string> header = lines[0].Split(separator).Select(name => name.Trim()).ToList();
             int[] index = Enum.GetNames(typeof(Column)).Select(name => header.IndexOf(name)).ToArray();
+            double halfImageWidth = imageWidth.GetValue(unit) / 2, halfImageHeight = imageHeight.GetValue(unit) / 2;
+            PointLength Point(double px, double py) => new PointLength(new Length(px, unit), new Length(py, unit));
             var areas = new List<AvizoAreaOfInterest>();
             foreach (string line in lines.Skip(1))
             {
                 string[] cells = line.Split(separator);
                 double Read(Column column) => double.Parse(cells[index[(int)column]], CultureInfo.InvariantCulture) * voxelSize;
 
-                double x = Read(Column.CenterX) - imageWidth.GetValue(unit) / 2;
-                double y = imageHeight.GetValue(unit) / 2 - Read(Column.CenterY);
+                double x = Read(Column.CenterX) - halfImageWidth;
+                double y = halfImageHeight - Read(Column.CenterY);
                 double halfWidth = (areaWidth.IsEmpty ? Read(Column.Width) : areaWidth.GetValue(unit)) / 2;
                 double halfHeight = (areaHeight.IsEmpty ? Read(Column.Height) : areaHeight.GetValue(unit)) / 2;
-                PointLength Point(double px, double py) => new PointLength(new Length(px, unit), new Length(py, unit));
                 areas.Add(new AvizoAreaOfInterest
                 {
                     Center = Point(x, y),

@@ -2,7 +2,6 @@ using Maps.Avizo.Common.Locator;
 using Maps.AvizoBridge.Plugin.Factories.Interfaces;
 using Maps.AvizoBridge.Plugin.Manager.Helpers;
 using Maps.AvizoBridge.Plugin.Settings;
-using Maps.AvizoBridge.Plugin.ViewModels;
 using Maps.StandIns;
 using System;
 using System.IO;
@@ -25,9 +24,7 @@ namespace Maps.AvizoBridge.Plugin.Tests
 
         private static string VerifyConnection(AvizoBridgeSettings settings)
         {
-            var tab = new AmizoSettingsViewModel(new ConsoleDialogService(), settings);
-            tab.ImportSettings();
-            return TestHost.Console(tab.VerifyConnection);
+            return TestHost.Console(TestHost.SettingsTab(settings).VerifyConnection);
         }
 
         /// <summary>

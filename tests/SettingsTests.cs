@@ -17,13 +17,6 @@ namespace Maps.AvizoBridge.Plugin.Tests
     /// </summary>
     public class SettingsTests
     {
-        private static AmizoSettingsViewModel Tab(AvizoBridgeSettings settings)
-        {
-            var tab = new AmizoSettingsViewModel(new ConsoleDialogService(), settings);
-            tab.ImportSettings();
-            return tab;
-        }
-
         private static object[] Values(AvizoBridgeSettings settings)
         {
             return new object[] { settings.MapsHostSharedPath, settings.AvizoHostSharedPath, settings.AvizoHost, settings.MapsHost, settings.Encoding, settings.Format };
@@ -37,7 +30,7 @@ namespace Maps.AvizoBridge.Plugin.Tests
         [Fact]
         public void ImportShowsTheStoredValues()
         {
-            AmizoSettingsViewModel tab = Tab(Stored());
+            AmizoSettingsViewModel tab = TestHost.SettingsTab(Stored());
             Assert.Equal(Values(Stored()), new object[] { tab.MapsSharedFolder, tab.AvizoSharedFolder, tab.AvizoIpAddress, tab.MapsIpAddress, tab.AvizoEncoding, tab.AvizoFormat });
             Assert.False(tab.IsDirty);
         }
@@ -45,7 +38,7 @@ namespace Maps.AvizoBridge.Plugin.Tests
         [Fact]
         public void EmptyOrCompleteHostsAndFoldersAreValid()
         {
-            AmizoSettingsViewModel tab = Tab(new AvizoBridgeSettings());
+            AmizoSettingsViewModel tab = TestHost.SettingsTab(new AvizoBridgeSettings());
             var changes = new List<string>();
             tab.PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
             Assert.True(tab.IsValid);
@@ -64,7 +57,7 @@ namespace Maps.AvizoBridge.Plugin.Tests
         [Fact]
         public void Gray16WithBmpIsRefusedFromEitherSide()
         {
-            AmizoSettingsViewModel tab = Tab(new AvizoBridgeSettings());
+            AmizoSettingsViewModel tab = TestHost.SettingsTab(new AvizoBridgeSettings());
             Assert.Throws<ValidationException>(() => tab.AvizoEncoding = AvizoImageEncoding.Gray16);
             Assert.False(tab.IsValid);
             tab.AvizoFormat = AvizoImageFormat.Tiff;
@@ -89,7 +82,7 @@ namespace Maps.AvizoBridge.Plugin.Tests
             }
             settings.PropertyChanged += (PropertyChangedEventHandler)Delegate.CreateDelegate(typeof(PropertyChangedEventHandler), plugin, "AvizoBridgeSettings_PropertyChanged");
 
-            AmizoSettingsViewModel tab = Tab(settings);
+            AmizoSettingsViewModel tab = TestHost.SettingsTab(settings);
             AvizoBridgeSettings wanted = Stored();
             tab.MapsSharedFolder = wanted.MapsHostSharedPath;
             tab.AvizoSharedFolder = wanted.AvizoHostSharedPath;
@@ -112,7 +105,7 @@ namespace Maps.AvizoBridge.Plugin.Tests
         [InlineData("cancel", "/maps")]
         public void BrowseTakesTheFolderOnlyWhenConfirmed(string answer, string expected)
         {
-            AmizoSettingsViewModel tab = Tab(Stored());
+            AmizoSettingsViewModel tab = TestHost.SettingsTab(Stored());
             TestHost.Console(() => tab.BrowseSharedFolderCommand.Execute(null), answer);
             Assert.Equal(expected, tab.MapsSharedFolder);
         }

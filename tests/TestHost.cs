@@ -1,4 +1,6 @@
 using Maps.AvizoBridge.Plugin;
+using Maps.AvizoBridge.Plugin.Settings;
+using Maps.AvizoBridge.Plugin.ViewModels;
 using Maps.Common.Services;
 using Maps.StandIns;
 using System;
@@ -31,6 +33,16 @@ namespace Maps.AvizoBridge.Plugin.Tests
             }
             MapsServices.Services = services;
             typeof(AvizoBridgePlugin).GetMethod("RegisterFactories", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new AvizoBridgePlugin(), null);
+        }
+
+        /// <summary>
+        /// The plug-in's settings tab, showing the settings as the host opens it.
+        /// </summary>
+        public static AmizoSettingsViewModel SettingsTab(AvizoBridgeSettings settings)
+        {
+            var tab = new AmizoSettingsViewModel(new ConsoleDialogService(), settings);
+            tab.ImportSettings();
+            return tab;
         }
 
         public static string NewFolder()
