@@ -42,11 +42,10 @@ namespace Maps.AvizoBridge.Plugin.Configuration
             var appSettings = (AppSettingsSection)ConfigurationManager.OpenExeConfiguration(
                 GetType().Assembly.Location).GetSection("appSettings");
 
-            // An entry that is empty leaves the plugin disabled; a missing entry throws here, and
-            // a value that is not a boolean makes bool.Parse throw.
-            if (!string.IsNullOrEmpty(appSettings.Settings["Enabled"].Value))
+            // An entry that is missing, empty or not a boolean leaves the plugin disabled.
+            if (bool.TryParse(appSettings.Settings["Enabled"]?.Value, out bool isEnabled))
             {
-                IsEnabled = bool.Parse(appSettings.Settings["Enabled"].Value);
+                IsEnabled = isEnabled;
             }
         }
     }

@@ -90,7 +90,7 @@ namespace Maps.AvizoBridge.Plugin.Manager
                 TileLayerManager = null,
                 TargetGroup = (ILayerGroup)this.layersManagerService.FindLayer(parentNewLayer.Guid),
                 TileSetTemplate = null,
-                Name = "AvizoArea",
+                Name = patternLayerName,
                 Width = transformedWidth,
                 Height = transformedHeight,
                 Rows = 0,

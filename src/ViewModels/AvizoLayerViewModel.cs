@@ -66,6 +66,7 @@ namespace Maps.AvizoBridge.Plugin.ViewModels
         private void AvizoBridgeSettings_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             AnalyzeWithAvizoCommand.RaiseCanExecuteChanged();
+            OnPropertyChanged(nameof(AnalyzeWithAvizoToolTip));
         }
 
         public string GenerateAnalyzeWithAvizoToolTip()

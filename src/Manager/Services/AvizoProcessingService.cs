@@ -44,6 +44,7 @@ namespace Maps.AvizoBridge.Plugin.Manager.Services
         private readonly ILayerDataCache<AvizoLayerParameters> datacache;
         private readonly AvizoLayerIconProvider iconProvider;
         private IAvizoAnalysis currentAnalysis;
+        private readonly object currentAnalysisLock = new object();
 
         public AvizoProcessingService(IAvizoBridgeSettings avizoBridgeSettings, IAvizoLayersCreator avizoLayersCreator,
             ILayerDataCache<AvizoLayerParameters> datacache, AvizoLayerIconProvider iconProvider)
@@ -102,21 +103,27 @@ namespace Maps.AvizoBridge.Plugin.Manager.Services
         /// </summary>
         private string StartAvizoAnalysis(ILayer layerAdapter, IImageLayer imageLayer)
         {
-            // Stop currentanalysis
-            if (currentAnalysis != null)
+            IAvizoAnalysis analysis;
+            // Calls run on pool threads, so the previous analysis is stopped and replaced as one step.
+            lock (currentAnalysisLock)
             {
-                currentAnalysis.StopAnalysis();
-                currentAnalysis = null;
+                // Stop currentanalysis
+                if (currentAnalysis != null)
+                {
+                    currentAnalysis.StopAnalysis();
+                    currentAnalysis = null;
+                }
+
+                // create new analysis
+                var factory = Avizo.Common.Locator.FactoryLocator.Current.GetService<IAvizoAnalysisFactory>();
+
+                // The factory is resolved on every call, so each analysis is created fresh.
+                currentAnalysis = factory.CreateAvizoAnalysis(avizoBridgeSettings, imageLayer, layersCreator, datacache, iconProvider);
+                analysis = currentAnalysis;
             }
 
-            // create new analysis
-            var factory = Avizo.Common.Locator.FactoryLocator.Current.GetService<IAvizoAnalysisFactory>();
-
-            // The factory is resolved on every call, so each analysis is created fresh.
-            currentAnalysis = factory.CreateAvizoAnalysis(avizoBridgeSettings, imageLayer, layersCreator, datacache, iconProvider);
-
             string message;
-            currentAnalysis.StartAnalysis(layerAdapter, out message);
+            analysis.StartAnalysis(layerAdapter, out message);
             return message;
         }
     }
