@@ -131,8 +131,8 @@ namespace Maps.AvizoBridge.Plugin
                     menuPopulationService.RegisterMenuAddon("imagePyramidLayerContextMenu", PluginGuidHolder.Guid, e => { return new AvizoLayerContextMenu() { DataContext = avizoLayerVM }; });
 
                     // Add a settings tab for this
-                    var avizoSettingsView = new AmizoSettingsView();
-                    var avizoSettingsVM = new AmizoSettingsViewModel(dialogService, avizoBridgeSettings);
+                    var avizoSettingsView = new AvizoSettingsView();
+                    var avizoSettingsVM = new AvizoSettingsViewModel(dialogService, avizoBridgeSettings);
                     avizoSettingsView.DataContext = avizoSettingsVM;
                     // The settings tab binds to the same settings instance that the processing
                     // service and the layer view model use, so applied values reach them directly.

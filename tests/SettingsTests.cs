@@ -30,7 +30,7 @@ namespace Maps.AvizoBridge.Plugin.Tests
         [Fact]
         public void ImportShowsTheStoredValues()
         {
-            AmizoSettingsViewModel tab = TestHost.SettingsTab(Stored());
+            AvizoSettingsViewModel tab = TestHost.SettingsTab(Stored());
             Assert.Equal(Values(Stored()), new object[] { tab.MapsSharedFolder, tab.AvizoSharedFolder, tab.AvizoIpAddress, tab.MapsIpAddress, tab.AvizoEncoding, tab.AvizoFormat });
             Assert.False(tab.IsDirty);
         }
@@ -38,7 +38,7 @@ namespace Maps.AvizoBridge.Plugin.Tests
         [Fact]
         public void EmptyOrCompleteHostsAndFoldersAreValid()
         {
-            AmizoSettingsViewModel tab = TestHost.SettingsTab(new AvizoBridgeSettings());
+            AvizoSettingsViewModel tab = TestHost.SettingsTab(new AvizoBridgeSettings());
             var changes = new List<string>();
             tab.PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
             Assert.True(tab.IsValid);
@@ -57,7 +57,7 @@ namespace Maps.AvizoBridge.Plugin.Tests
         [Fact]
         public void Gray16WithBmpIsRefusedFromEitherSide()
         {
-            AmizoSettingsViewModel tab = TestHost.SettingsTab(new AvizoBridgeSettings());
+            AvizoSettingsViewModel tab = TestHost.SettingsTab(new AvizoBridgeSettings());
             Assert.Throws<ValidationException>(() => tab.AvizoEncoding = AvizoImageEncoding.Gray16);
             Assert.False(tab.IsValid);
             tab.AvizoFormat = AvizoImageFormat.Tiff;
@@ -82,7 +82,7 @@ namespace Maps.AvizoBridge.Plugin.Tests
             }
             settings.PropertyChanged += (PropertyChangedEventHandler)Delegate.CreateDelegate(typeof(PropertyChangedEventHandler), plugin, "AvizoBridgeSettings_PropertyChanged");
 
-            AmizoSettingsViewModel tab = TestHost.SettingsTab(settings);
+            AvizoSettingsViewModel tab = TestHost.SettingsTab(settings);
             AvizoBridgeSettings wanted = Stored();
             tab.MapsSharedFolder = wanted.MapsHostSharedPath;
             tab.AvizoSharedFolder = wanted.AvizoHostSharedPath;
@@ -105,7 +105,7 @@ namespace Maps.AvizoBridge.Plugin.Tests
         [InlineData("cancel", "/maps")]
         public void BrowseTakesTheFolderOnlyWhenConfirmed(string answer, string expected)
         {
-            AmizoSettingsViewModel tab = TestHost.SettingsTab(Stored());
+            AvizoSettingsViewModel tab = TestHost.SettingsTab(Stored());
             TestHost.Console(() => tab.BrowseSharedFolderCommand.Execute(null), answer);
             Assert.Equal(expected, tab.MapsSharedFolder);
         }

@@ -38,9 +38,9 @@ namespace Maps.AvizoBridge.Plugin.Tests
         /// <summary>
         /// The plug-in's settings tab, showing the settings as the host opens it.
         /// </summary>
-        public static AmizoSettingsViewModel SettingsTab(AvizoBridgeSettings settings)
+        public static AvizoSettingsViewModel SettingsTab(AvizoBridgeSettings settings)
         {
-            var tab = new AmizoSettingsViewModel(new ConsoleDialogService(), settings);
+            var tab = new AvizoSettingsViewModel(new ConsoleDialogService(), settings);
             tab.ImportSettings();
             return tab;
         }

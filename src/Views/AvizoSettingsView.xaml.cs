@@ -2,12 +2,12 @@ using System.Windows.Controls;
 
 namespace Maps.AvizoBridge.Plugin.Views
 {
-    public partial class AmizoSettingsView : UserControl
+    public partial class AvizoSettingsView : UserControl
     {
         /// <summary>
         /// Creates the settings view from its XAML.
         /// </summary>
-        public AmizoSettingsView()
+        public AvizoSettingsView()
         {
             this.InitializeComponent();
         }

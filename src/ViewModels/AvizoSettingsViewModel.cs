@@ -17,7 +17,7 @@ namespace Maps.AvizoBridge.Plugin.ViewModels
     /// Settings view model that adds image encoding and format to the shared host and folder
     /// settings. Gray16 combined with Bmp is rejected.
     /// </summary>
-    public class AmizoSettingsViewModel : SettingsViewModel, Maps.Plugins.ViewModels.Interfaces.ISettings
+    public class AvizoSettingsViewModel : SettingsViewModel, Maps.Plugins.ViewModels.Interfaces.ISettings
     {
         private readonly IAvizoBridgeSettings avizoBridgeSettings;
         private IDialogService dialogService;
@@ -124,7 +124,7 @@ namespace Maps.AvizoBridge.Plugin.ViewModels
                 return list;
             }
         }
-        public AmizoSettingsViewModel(Maps.Plugins.Interfaces.Services.DialogService.IDialogService dialogService, IAvizoBridgeSettings settings) :
+        public AvizoSettingsViewModel(Maps.Plugins.Interfaces.Services.DialogService.IDialogService dialogService, IAvizoBridgeSettings settings) :
             base(settings)
         {
             avizoBridgeSettings = settings;
