@@ -6,7 +6,7 @@ namespace Maps.AvizoBridge.Plugin.Settings
     /// Bridge settings: the hosts, shared folders and port common to every Avizo/Amira bridge,
     /// together with the image format and encoding of this plug-in.
     /// </summary>
-    public interface IAvizoBridgeSettings : IAvizoSettings, IAvizoBridgeImageSettingscs
+    public interface IAvizoBridgeSettings : IAvizoSettings, IAvizoBridgeImageSettings
     {
     }
 }

@@ -187,10 +187,10 @@ namespace Maps.AvizoBridge.Plugin.Manager.Helpers
 
             // send image to create a am file
             network.SendData(string.Format(AvizoConstants.TCLCommands.SendImageCommand,
-                ((IAvizoBridgeImageSettingscs)settings).Format.ToTclParameter(),
+                settings.Format.ToTclParameter(),
                 width.ToString(CultureInfo.InvariantCulture),
                 height.ToString(CultureInfo.InvariantCulture),
-                ((IAvizoBridgeImageSettingscs)settings).Encoding.GetTclModeValue(),
+                settings.Encoding.GetTclModeValue(),
                 AvizoAppHelper.UpdatePathFormat(inputImageAvizoPath)));
         }
     }
