@@ -1,3 +1,4 @@
+using Maps.AvizoBridge.Plugin.Interoperability;
 using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;
@@ -101,7 +102,7 @@ namespace Maps.AvizoBridge.Plugin.Settings
         /// The port is never persisted; it is always 7175 and is reset after deserialization.
         /// </summary>
         [IgnoreDataMember]
-        public int AvizoPort { get; private set; } = 7175;
+        public int AvizoPort { get; private set; } = AvizoConstants.DefaultAvizoPort;
 
         /// <summary>
         /// The fixed port has no setter and is not a data member, so it cannot be changed by stored
@@ -183,9 +184,9 @@ namespace Maps.AvizoBridge.Plugin.Settings
         internal void OnDeserializedAvizoPort(StreamingContext context)
         {
             // might not be serialized correctly, so force it
-            if (AvizoPort != 7175)
+            if (AvizoPort != AvizoConstants.DefaultAvizoPort)
             {
-                AvizoPort = 7175;
+                AvizoPort = AvizoConstants.DefaultAvizoPort;
             }
         }
         #endregion

@@ -63,7 +63,7 @@ namespace Maps.AvizoBridge.Plugin.Manager.Helpers
                 int mapsPort = tcpConnection.StartListening(); // set is responsible of opening the server since Avizo opens a port so that tcp connection is aware.
                 // Avizo/Amira sends the names of all visible objects back to the Maps host and
                 // port; a blank reply means the pool is empty.
-                tcpConnection.SendData("set s [all -visible]; app send $s {0} {1};", settings.MapsHost,
+                tcpConnection.SendData(AvizoConstants.TCLCommands.GetVisibleItems, settings.MapsHost,
                     mapsPort);
 
                 string message;
@@ -133,7 +133,7 @@ namespace Maps.AvizoBridge.Plugin.Manager.Helpers
             using (ITcpConnection network = tcpConnectionFactory.CreateTcpConnection(settings.AvizoHost, settings.AvizoPort))
             {
                 // Clears every object in Avizo/Amira over a new connection.
-                network.SendData("remove -all");
+                network.SendData(AvizoConstants.TCLCommands.RemoveAllCommand);
             }
         }
 
@@ -179,11 +179,8 @@ namespace Maps.AvizoBridge.Plugin.Manager.Helpers
         {
             // The shared folder and the reply address are set as TCL globals before the send
             // command, which relies on them.
-            network.SendData($"global _MAPS_shared_directory\n set _MAPS_shared_directory " +
-                             $"[file normalize {AvizoAppHelper.UpdatePathFormat(exchangeAvizoFolder)}];");
-            network.SendData($"global _MAPS_ip_address\n" +
-                             $"global _MAPS_port_number\n " +
-                             $"set _MAPS_ip_address {settings.MapsHost}\n set _MAPS_port_number {mapsPort}\n");
+            network.SendData(AvizoConstants.TCLCommands.DefineExchangeDirectory, AvizoAppHelper.UpdatePathFormat(exchangeAvizoFolder));
+            network.SendData(AvizoConstants.TCLCommands.DefineMapsIpPortNumber, settings.MapsHost, mapsPort);
 
             // send image to create a am file
             network.SendData(string.Format(AvizoConstants.TCLCommands.SendImageCommand,
