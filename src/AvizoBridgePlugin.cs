@@ -109,7 +109,7 @@ namespace Maps.AvizoBridge.Plugin
                     // provider.
                     avizoBridgeSettings.PropertyChanged += AvizoBridgeSettings_PropertyChanged;
 
-                    pluginMainMenuViewModel = new Maps.AvizoBridge.Plugin.ViewModels.PluginMainMenuViewModel(serviceFactory, avizoBridgeSettings);
+                    pluginMainMenuViewModel = new PluginMainMenuViewModel(serviceFactory, avizoBridgeSettings);
                     // The factory returns a new menu on each call, but all of them share one view
                     // model.
                     menuPopulationService.RegisterMenuAddon("menuBar", PluginGuidHolder.Guid, e => { return new PluginMainMenu() { DataContext = pluginMainMenuViewModel }; });
@@ -123,7 +123,7 @@ namespace Maps.AvizoBridge.Plugin
                     // action is disabled.
                     PostProcessingAction analyzeWithAvizoAction = new PostProcessingAction("Avizo/Amira",
                         avizoLayerVM.AnalyzeWithAvizoCommand, GetColorFromResources(UnifiedUIBrushes.BasicGreenBrush),
-                        typeof(Maps.Plugins.Interfaces.IImageLayer), avizoLayerVM.GenerateAnalyzeWithAvizoToolTip);
+                        typeof(IImageLayer), avizoLayerVM.GenerateAnalyzeWithAvizoToolTip);
                     // Initialize is called before the action is handed to the UI service.
                     analyzeWithAvizoAction.Initialize();
                     uiPopulationService.AddAction(analyzeWithAvizoAction);

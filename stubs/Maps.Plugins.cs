@@ -101,11 +101,6 @@ namespace Maps.Plugins.Interfaces
         All
     }
 
-    public enum MouseMode
-    {
-        Select
-    }
-
     public class LayerEventArgs : EventArgs
     {
         public LayerEventArgs(ILayer layer)

@@ -7,7 +7,6 @@ using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.Interfaces.Services.DialogService;
 using Maps.Plugins.ViewModels;
-using MouseMode = Maps.Plugins.Interfaces.MouseMode;
 
 namespace Maps.AvizoBridge.Plugin.ViewModels
 {

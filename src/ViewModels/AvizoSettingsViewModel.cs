@@ -17,7 +17,7 @@ namespace Maps.AvizoBridge.Plugin.ViewModels
     /// Settings view model that adds image encoding and format to the shared host and folder
     /// settings. Gray16 combined with Bmp is rejected.
     /// </summary>
-    public class AvizoSettingsViewModel : SettingsViewModel, Maps.Plugins.ViewModels.Interfaces.ISettings
+    public class AvizoSettingsViewModel : SettingsViewModel, ISettings
     {
         private readonly IAvizoBridgeSettings avizoBridgeSettings;
         private IDialogService dialogService;
@@ -110,8 +110,7 @@ namespace Maps.AvizoBridge.Plugin.ViewModels
             get
             {
                 // Convert enum output to Array and convert it to list to bind with view
-                var list = Enum.GetValues(typeof(AvizoImageEncoding)).Cast<AvizoImageEncoding>().ToList();
-                return list;
+                return Enum.GetValues(typeof(AvizoImageEncoding)).Cast<AvizoImageEncoding>().ToList();
             }
         }
 
@@ -120,11 +119,10 @@ namespace Maps.AvizoBridge.Plugin.ViewModels
             get
             {
                 // Convert enum output to Array and convert it to list to bind with view
-                var list = Enum.GetValues(typeof(AvizoImageFormat)).Cast<AvizoImageFormat>().ToList();
-                return list;
+                return Enum.GetValues(typeof(AvizoImageFormat)).Cast<AvizoImageFormat>().ToList();
             }
         }
-        public AvizoSettingsViewModel(Maps.Plugins.Interfaces.Services.DialogService.IDialogService dialogService, IAvizoBridgeSettings settings) :
+        public AvizoSettingsViewModel(IDialogService dialogService, IAvizoBridgeSettings settings) :
             base(settings)
         {
             avizoBridgeSettings = settings;

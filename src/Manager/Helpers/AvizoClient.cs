@@ -102,10 +102,10 @@ namespace Maps.AvizoBridge.Plugin.Manager.Helpers
                 // results.
                 analysisWorkDialog.Close();
 
-                bool AoIsRetrievedFromAvizo = false;
+                bool aoisRetrievedFromAvizo = false;
                 // This loop polls until a non-blank message arrives or cancellation is requested;
                 // blank messages are ignored.
-                while (!cancelToken.IsCancellationRequested && !AoIsRetrievedFromAvizo)
+                while (!cancelToken.IsCancellationRequested && !aoisRetrievedFromAvizo)
                 {
                     string message;
                     if (network.TryReceiveMessage(out message))
@@ -115,13 +115,13 @@ namespace Maps.AvizoBridge.Plugin.Manager.Helpers
                             // The result is processed on another task, so the connection is
                             // disposed without waiting for it.
                             Task.Run(() => processResult?.Invoke());
-                            AoIsRetrievedFromAvizo = true;
+                            aoisRetrievedFromAvizo = true;
                             Log.Warning("Message received from " + avizoAppName + " : Waiting to receive AOIs.");
                         }
                     }
                 }
 
-                if (!AoIsRetrievedFromAvizo)
+                if (!aoisRetrievedFromAvizo)
                 {
                     Log.Warning("Message not received from " + avizoAppName + " : analysis canceled");
                 }
@@ -157,7 +157,6 @@ namespace Maps.AvizoBridge.Plugin.Manager.Helpers
                         // The expected form is "XxYxZ", for example "0.5x0.5x1" gives X=0.5 and
                         // Y=0.5; Z is ignored.
                         var voxelSize = voxelSizeImageMessage.Trim().Split('x').ToList();
-                        voxelSize.ForEach(x => x.Trim());
                         if (voxelSize.Count == 3)
                         {
                             // The invariant culture makes the decimal point parse the same on
