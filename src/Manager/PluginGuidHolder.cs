@@ -8,7 +8,7 @@ namespace Maps.AvizoBridge.Plugin.Manager
     /// </summary>
     public static class PluginGuidHolder
     {
-        // the actual plugin Guid to be used in a producation environment
+        // the actual plugin Guid to be used in a production environment
         public static readonly Guid Guid = new Guid("{1DB6B99D-2346-413C-B8B3-783362631CE4}");
     }
 }

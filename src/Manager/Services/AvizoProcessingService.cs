@@ -41,17 +41,17 @@ namespace Maps.AvizoBridge.Plugin.Manager.Services
 
         private readonly IAvizoBridgeSettings avizoBridgeSettings;
         private readonly IAvizoLayersCreator layersCreator;
-        private readonly ILayerDataCache<AvizoLayerParameters> datacache;
+        private readonly ILayerDataCache<AvizoLayerParameters> dataCache;
         private readonly AvizoLayerIconProvider iconProvider;
         private IAvizoAnalysis currentAnalysis;
         private readonly object currentAnalysisLock = new object();
 
         public AvizoProcessingService(IAvizoBridgeSettings avizoBridgeSettings, IAvizoLayersCreator avizoLayersCreator,
-            ILayerDataCache<AvizoLayerParameters> datacache, AvizoLayerIconProvider iconProvider)
+            ILayerDataCache<AvizoLayerParameters> dataCache, AvizoLayerIconProvider iconProvider)
         {
             this.avizoBridgeSettings = avizoBridgeSettings;
             this.layersCreator = avizoLayersCreator;
-            this.datacache = datacache;
+            this.dataCache = dataCache;
             this.iconProvider = iconProvider;
         }
 
@@ -118,7 +118,7 @@ namespace Maps.AvizoBridge.Plugin.Manager.Services
                 var factory = Avizo.Common.Locator.FactoryLocator.Current.GetService<IAvizoAnalysisFactory>();
 
                 // The factory is resolved on every call, so each analysis is created fresh.
-                currentAnalysis = factory.CreateAvizoAnalysis(avizoBridgeSettings, imageLayer, layersCreator, datacache, iconProvider);
+                currentAnalysis = factory.CreateAvizoAnalysis(avizoBridgeSettings, imageLayer, layersCreator, dataCache, iconProvider);
                 analysis = currentAnalysis;
             }
 
