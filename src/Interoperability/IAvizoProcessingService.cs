@@ -11,8 +11,8 @@ namespace Maps.AvizoBridge.Plugin.Interoperability
         /// <summary>
         /// Send an image to the Amira Host and play the analysis.
         /// </summary>
-        /// <param name="tileLayer">The image to treat.</param>
-        Task AnalyseLayer(ILayer tileLayer);
+        /// <param name="layer">The image to treat.</param>
+        Task AnalyseLayer(ILayer layer);
 
         /// <summary>
         /// Determines whether the service is configured by the plugin instance and is available for use.
