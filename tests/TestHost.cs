@@ -1,4 +1,5 @@
 using Maps.AvizoBridge.Plugin;
+using Maps.AvizoBridge.Plugin.Interoperability;
 using Maps.AvizoBridge.Plugin.Settings;
 using Maps.AvizoBridge.Plugin.ViewModels;
 using Maps.Common.Services;
@@ -90,7 +91,7 @@ namespace Maps.AvizoBridge.Plugin.Tests
             {
                 try
                 {
-                    new TcpClient("127.0.0.1", 7175).Close();
+                    new TcpClient("127.0.0.1", AvizoConstants.DefaultAvizoPort).Close();
                     return;
                 }
                 catch (SocketException)
